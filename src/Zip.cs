@@ -410,8 +410,7 @@ namespace TorviTro
                 }
                 catch (Exception ex)
                 {
-                    // The message logs the target directory, not the source file.
-                    Logger.Error("Extracting file {0} failed:\n{1}", strTargetDir, ex);
+                    Logger.Error("Extracting file {0} failed:\n{1}", strSourceFile, ex);
                     Logger.Error("Return exitcode {0}", (int)ExitCode.ERROR_ERRORS_ENCOUNTERED);
 
                     return (int)ExitCode.ERROR_ERRORS_ENCOUNTERED;
