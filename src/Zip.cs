@@ -236,8 +236,8 @@ namespace TorviTro
                 var n32ExitCode = (int)ExitCode.ERROR_SUCCESS;
 
                 // zip to temp file. (Note: CreateFromDirectory throws an exception
-                // if the output file already exists.)
-                var fileTemp = Path.GetTempPath() + outputFilePath.Name + ".tmp";
+                // if the output file already exists, so each call takes a temp name of its own.)
+                var fileTemp = Path.GetTempPath() + outputFilePath.Name + "." + Guid.NewGuid().ToString("N") + ".tmp";
 
                 Logger.Info("Creating temp zip file {0}", fileTemp);
 
@@ -273,13 +273,14 @@ namespace TorviTro
                 {
                     Logger.Info("Copying {0} to {1}", fileTemp, outputFilePath.FullName);
                     // File.Copy without overwrite fails if the target appeared after the earlier
-                    // check; the temp file is then left behind and the call returns
+                    // check; the temp file is then removed and the call returns
                     // ERROR_ERRORS_ENCOUNTERED.
                     File.Copy(fileTemp, outputFilePath.FullName);
                 }
                 catch (Exception arg)
                 {
                     Logger.Error("Copying file '{0}' failed.\n{1}", fileTemp, arg);
+                    File.Delete(fileTemp);
                     return (int)ExitCode.ERROR_ERRORS_ENCOUNTERED;
                 }
 

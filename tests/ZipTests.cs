@@ -34,8 +34,12 @@ namespace TorviTro.Tests
         public void CreateThenExtractGivesBackTheFolderUnderItsOwnName()
         {
             var strTargetDir = Path.Combine(m_strWorkDir, "out");
+            // A temp file left from an earlier run under the zip's name must not become the zip.
+            var strStaleTemp = Path.GetTempPath() + Path.GetFileName(m_strZipFile) + ".tmp";
+            File.WriteAllText(strStaleTemp, "stale");
 
             Assert.Equal(0, m_zip.CreateZipFromDirectory(m_strSourceDir, m_strZipFile));
+            File.Delete(strStaleTemp);
             Assert.Equal(0, m_zip.ExtractToDirectory(m_strZipFile, strTargetDir));
 
             Assert.Equal("top", File.ReadAllText(Path.Combine(strTargetDir, "data", "a.txt")));
