@@ -277,9 +277,9 @@ namespace TorviTro
                     // ERROR_ERRORS_ENCOUNTERED.
                     File.Copy(fileTemp, outputFilePath.FullName);
                 }
-                catch (Exception arg)
+                catch (Exception ex)
                 {
-                    Logger.Error("Copying file '{0}' failed.\n{1}", fileTemp, arg);
+                    Logger.Error("Copying file '{0}' failed.\n{1}", fileTemp, ex);
                     File.Delete(fileTemp);
                     return (int)ExitCode.ERROR_ERRORS_ENCOUNTERED;
                 }
@@ -289,9 +289,9 @@ namespace TorviTro
                     Logger.Info("Removing temp zip file {0}", fileTemp);
                     File.Delete(fileTemp);
                 }
-                catch (Exception arg)
+                catch (Exception ex)
                 {
-                    Logger.Error("Removing file '{0}' failed.\n{1}", fileTemp, arg);
+                    Logger.Error("Removing file '{0}' failed.\n{1}", fileTemp, ex);
                     // The archive is already in place at this point, so a leftover temp file is
                     // reported as ERROR_ACCESS_DENIED even though the zip itself succeeded.
                     n32ExitCode = (int)ExitCode.ERROR_ACCESS_DENIED;
